@@ -1,0 +1,52 @@
+using Brarovo.Framework.Common;
+using Brarovo.Integration.JDE.Settings;
+using Xunit;
+
+namespace Brarovo.Integration.JDE.Tests
+{
+    public class SettingsTests
+    {
+        private const string Xml =
+            "<settings><ph TNSFileName='tnsnames.ora' IgnoreClosedSessions='True' JDEDepartments='101;102' " +
+            "JDEOracleDataSource='127.0.0.1:5432/jde' JDEOracleUserId='jde' JDEOraclePass='p1' " +
+            "ForecastServer='http://127.0.0.1:1' ForecastServerLogin='fl' ForecastServerPass='fp' WBDepartments='101' " +
+            "WBOracleDataSource='127.0.0.1:5432/wb' WBOracleUserId='wb' WBOraclePass='p2' WBPaymentTypes='Cash|1;Card|2' " +
+            "UserDepartments='102' LastUserRevision='7' NextJdeDate='12/07/2026 00:00:00' LastWbDate='12/06/2026 05:00:00' " +
+            "OnlyManual='True'><ji SFood='Food;Meat' CStock='Drinks' /></ph></settings>";
+
+        [Fact]
+        public void SavedSettingsLoadBackWithTheSameValues()
+        {
+            var settings = new JdeIntegrationSettings();
+            settings.Load(Xml);
+            var reloaded = new JdeIntegrationSettings();
+            reloaded.Load(settings.GetSettingsAsString());
+
+            foreach (var s in new[] { settings, reloaded })
+            {
+                Assert.Equal("tnsnames.ora", s.TNSFileName);
+                Assert.True(s.IgnoreClosedSessions);
+                Assert.True(s.OnlyManual);
+                Assert.Equal(new[] { "101", "102" }, s.JDEDepartmentList);
+                Assert.Equal("127.0.0.1:5432/jde|jde|p1", $"{s.JDEOracleDataSource}|{s.JDEOracleUserId}|{s.JDEOraclePass}");
+                Assert.Equal("http://127.0.0.1:1|fl|fp", $"{s.ForecastServer}|{s.ForecastServerLogin}|{s.ForecastServerPassword}");
+                Assert.Equal("127.0.0.1:5432/wb|wb|p2", $"{s.WBOracleDataSource}|{s.WBOracleUserId}|{s.WBOraclePass}");
+                Assert.Equal(new[] { "101" }, s.WBDepartmentList);
+                Assert.Equal(new[] { "102" }, s.UserDepartmentList);
+                Assert.Equal("1:Cash; 2:Card", string.Join("; ", s.TenderTypes));
+                Assert.Equal(7, s.LastUserRevision);
+                Assert.Equal(new System.DateTime(2026, 12, 7), s.NextJdeDate);
+                Assert.Equal(new System.DateTime(2026, 12, 6, 5, 0, 0), s.LastWbDate);
+                Assert.Equal(new[] { "Food", "Meat" }, s.InvAccountToGroups["SFood"]);
+                Assert.Equal(new[] { "Drinks" }, s.InvAccountToGroups["CStock"]);
+            }
+        }
+
+        [Fact]
+        public void MalformedPaymentEntryThrows()
+        {
+            var settings = new JdeIntegrationSettings();
+            Assert.Throws<BrarovoException>(() => settings.Load(Xml.Replace("Card|2", "Cash|x")));
+        }
+    }
+}
