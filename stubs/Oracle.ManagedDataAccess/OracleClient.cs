@@ -15,6 +15,8 @@ namespace Oracle.ManagedDataAccess.Client
     /// <summary>The type names NHibernate's driver parses.</summary>
     public enum OracleDbType
     {
+        BinaryDouble,
+        BinaryFloat,
         Blob,
         NChar,
         NVarchar2,
@@ -25,6 +27,16 @@ namespace Oracle.ManagedDataAccess.Client
     public class OracleParameter : NpgsqlParameter
     {
         public OracleDbType OracleDbType { get; set; }
+    }
+
+    /// <summary>
+    /// Only the switch NHibernate's driver looks up when it is built; it sets it on readers only
+    /// when its oracle.suppress_decimal_invalid_cast_exception option is on, and this project
+    /// leaves it off, so commands return Npgsql's own readers.
+    /// </summary>
+    public class OracleDataReader
+    {
+        public bool SuppressGetDecimalInvalidCastException { get; set; }
     }
 
     public class OracleConnection : DbConnection
