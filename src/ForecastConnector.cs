@@ -179,7 +179,17 @@ namespace Brarovo.Integration.JDE
             string postUrl = $"{url}/api/auth/login";
             var content = new StringContent(JsonConvert.SerializeObject(new { login, password = pass }), Encoding.UTF8, "application/json");
             logWrapper.Log.InfoFormat("Auth url: {0}", postUrl);
-            var postResponse = await client.PostAsync(postUrl, content).ConfigureAwait(false);
+            HttpResponseMessage postResponse;
+            try
+            {
+                postResponse = await client.PostAsync(postUrl, content).ConfigureAwait(false);
+            }
+            catch (HttpRequestException ex)
+            {
+                // An unreachable server is a failed login, so GetPeriod falls back to the cache.
+                logWrapper.Log.Error($"Auth failed: {ex.Message}");
+                return false;
+            }
             string responseText = await postResponse.Content.ReadAsStringAsync().ConfigureAwait(false);
             var result = JsonConvert.DeserializeObject<ForecastAuthResult>(responseText);
             logWrapper.Log.InfoFormat("Auth content: {0}", responseText);

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brarovo.Data;
+using Brarovo.Export;
 using Npgsql;
 using Xunit;
 
@@ -88,6 +89,30 @@ namespace Brarovo.Integration.JDE.Tests
             var department = new DepartmentEntity { DepartmentId = code, NameLocal = "Department " + code };
             EntityManager.INSTANCE.Add(department);
             return department;
+        }
+
+        public static Store Store(DepartmentEntity department, string code = "S")
+        {
+            var store = new Store { Name = "Store " + department.DepartmentId, Code = code, DepartmentEntity = department };
+            EntityManager.INSTANCE.Add(store);
+            return store;
+        }
+
+        /// <summary>Adds an order of one dish paid by the given payment types, each paying the given part.</summary>
+        public static void Order(Store store, DateTime date, int number, decimal sum, decimal discount = 0, decimal nds = 0,
+            params (string type, decimal sum)[] payments)
+        {
+            EntityManager.INSTANCE.Add(new ExternalOrderDocumentPreviewItem
+            {
+                StoreId = store.Id, DepartmentId = store.DepartmentEntity.DepartmentId, DocDate = date, OrderNumber = number,
+                Type = ExternalOrderItemType.SALE_ITEM, DishSumAfterDiscount = sum, DishDiscount = discount, NdsSum = nds
+            });
+            foreach (var payment in payments)
+                EntityManager.INSTANCE.Add(new ExternalOrderDocumentPreviewItem
+                {
+                    StoreId = store.Id, DepartmentId = store.DepartmentEntity.DepartmentId, DocDate = date, OrderNumber = number,
+                    Type = ExternalOrderItemType.PAYMENT_ITEM, PaymentTypeName = payment.type, PaymentSum = payment.sum
+                });
         }
     }
 }
