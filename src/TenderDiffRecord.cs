@@ -21,13 +21,9 @@ namespace Brarovo.Integration.JDE
 
         public virtual DateTime InsertDt { get; set; }
 
-        /// <summary>
-        /// The cast is to TenderRecord, not TenderDiffRecord, so comparing with any other type, or
-        /// with null, throws instead of returning false.
-        /// </summary>
         public override bool Equals(object obj)
         {
-            var tr = (TenderRecord)obj;
+            var tr = (TenderDiffRecord)obj;
             if (StoreId == tr.StoreId && BusinessDate == tr.BusinessDate)
                 return true;
             return false;

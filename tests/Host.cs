@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Brarovo.Data;
 using Brarovo.Export;
+using log4net.Appender;
+using log4net.Config;
 using Npgsql;
 using Xunit;
 
@@ -15,6 +17,14 @@ namespace Brarovo.Integration.JDE.Tests
     {
         public const string ForecastUrl = "http://127.0.0.1:58480";
         private const string DataSource = "127.0.0.1:54329/";
+
+        /// <summary>Everything the plug-in and the stand-ins log.</summary>
+        public static readonly MemoryAppender Log = new MemoryAppender();
+
+        static Host()
+        {
+            BasicConfigurator.Configure(Log);
+        }
 
         public static string SettingsXml(string attributes = "")
         {
@@ -48,6 +58,7 @@ namespace Brarovo.Integration.JDE.Tests
         /// <summary>Empties the back office and the tables of the two databases.</summary>
         public static void Reset()
         {
+            Log.Clear();
             EntityManager.INSTANCE.Clear();
             Execute("jde", "DELETE FROM f0911z1");
             Execute("wb", "DELETE FROM weekly_bank_tenders_stg1; DELETE FROM weekly_bank_cash_mgt_stg1; " +

@@ -35,7 +35,7 @@ namespace Brarovo.Integration.JDE.Tests
         [Fact]
         public void MondayRunExportsThePreviousWeekOfListedDepartments()
         {
-            Host.Order(store, new DateTime(2026, 11, 9, 12, 0, 0), 1, 90, discount: 10, nds: 15);
+            Host.Order(store, new DateTime(2026, 11, 9), 1, 90, discount: 10, nds: 15);
             Host.Order(store, new DateTime(2026, 11, 15), 2, 50, nds: 5);
             Host.Order(store, new DateTime(2026, 11, 16), 3, 70);
             Host.Order(Host.Store(Host.Department("103")), new DateTime(2026, 11, 10), 4, 30);
