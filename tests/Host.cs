@@ -24,6 +24,7 @@ namespace Brarovo.Integration.JDE.Tests
         static Host()
         {
             BasicConfigurator.Configure(Log);
+            ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Root.Level = log4net.Core.Level.Info;
         }
 
         public static string SettingsXml(string attributes = "")

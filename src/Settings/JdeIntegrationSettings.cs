@@ -195,9 +195,16 @@ namespace Brarovo.Integration.JDE.Settings
 
         #region Public methods
 
+        /// <summary>
+        /// Gives the values Load gives a missing attribute to those still unset, so settings the
+        /// host never stored can be exported and saved.
+        /// </summary>
         public void InitData()
         {
-            
+            TenderTypes = TenderTypes ?? new List<TenderTypeInfo>();
+            JDEDepartments = JDEDepartments ?? String.Empty;
+            WBDepartments = WBDepartments ?? String.Empty;
+            UserDepartments = UserDepartments ?? String.Empty;
         }
 
         /// <summary>

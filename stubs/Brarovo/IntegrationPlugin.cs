@@ -137,11 +137,12 @@ namespace Brarovo.IntegrationPlugin
             return null;
         }
 
+        /// <summary>Registers the plug-in, starts it and runs its periodical process every period.</summary>
         public void Start(int pluginId, TimeSpan period)
         {
             RegisterSingletonObjectForUsingThroughIpc(pluginId);
             OnStart();
-            timer = new Timer(state => RunProcess(), null, period, period);
+            timer = new Timer(state => RunScheduled(period), null, period, Timeout.InfiniteTimeSpan);
         }
 
         public void Stop()
@@ -178,6 +179,13 @@ namespace Brarovo.IntegrationPlugin
         {
             logWrapper.Log.Error(DisplayName + ": " + ex.Message, ex);
             OnError?.Invoke(this, new ErrorEventArgs(ex));
+        }
+
+        /// <summary>Runs the process, then sets the timer for the next run, so runs never overlap.</summary>
+        private void RunScheduled(TimeSpan period)
+        {
+            RunProcess();
+            timer?.Change(period, Timeout.InfiniteTimeSpan);
         }
 
         private void RunProcess()
