@@ -82,7 +82,7 @@ namespace Example
         {
             plugin.Start(1, Timeout.InfiniteTimeSpan);
             var panel = (Control)Activator.CreateInstance(plugin.GetControlPanelType());
-            ((IPluginControl)panel).Plugin = plugin;
+            ((IPluginControl)panel).Plugin = RemotingHelper.Connect<IPlugin>(1);
             panel.Dock = DockStyle.Fill;
             var grid = new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = plugin.Settings };
             var split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 360 };

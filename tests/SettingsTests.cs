@@ -1,3 +1,4 @@
+using System.IO;
 using Brarovo.Framework.Common;
 using Brarovo.Integration.JDE.Settings;
 using Xunit;
@@ -47,6 +48,18 @@ namespace Brarovo.Integration.JDE.Tests
         {
             var settings = new JdeIntegrationSettings();
             Assert.Throws<BrarovoException>(() => settings.Load(Xml.Replace("Card|2", "Cash|x")));
+        }
+
+        [Fact]
+        public void LoadTnsNamesReadsTheNamesOfTheFile()
+        {
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "# tnsnames.ora\njde.local =\n  (DESCRIPTION = (ADDRESS = (PROTOCOL = TCP)(HOST = h)(PORT = 1521))\n" +
+                                    "    (CONNECT_DATA = (SERVICE_NAME = jde)))\nWB =\n  (DESCRIPTION = (CONNECT_DATA = (SERVICE_NAME = wb)))\n");
+
+            Assert.Equal(new[] { "JDE.LOCAL", "WB" }, OracleManager.LoadTNSNames(file));
+            File.Delete(file);
+            Assert.Empty(OracleManager.LoadTNSNames(file));
         }
     }
 }

@@ -1,9 +1,15 @@
 // Stand-in for the host's integration plug-in framework (Brarovo.IntegrationPlugin and the pieces
 // around it): the plug-in base class that the host loads, starts and runs on a timer, its settings
 // base, IPC registration and client notifications. Not the host's code: written from the
-// plug-in's calls only; IPC and notifications only write to the log.
+// plug-in's calls only; notifications only write to the log, IPC stays within the process.
 using System;
+using System.Collections;
+using System.Diagnostics;
 using System.IO;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
+using System.Runtime.Serialization.Formatters;
 using System.Threading;
 using System.Xml;
 using Brarovo.Framework.Common;
@@ -91,14 +97,38 @@ namespace Brarovo.IntegrationPlugin
         }
     }
 
+    /// <summary>
+    /// Publishes a started plug-in over an IPC channel of this process, so that its control
+    /// panel reaches it as it does in the host: through a proxy, with arguments copied.
+    /// </summary>
     public static class RemotingHelper
     {
         private static readonly LogWrapper logWrapper = new LogWrapper(typeof(RemotingHelper));
+        private static readonly string ChannelName = "brarovo-plugins-" + Process.GetCurrentProcess().Id;
+
+        /// <summary>The plug-in the host is starting; its registration publishes this instance.</summary>
+        internal static MarshalByRefObject Starting { get; set; }
 
         public static void RegisterSingletonObjectForUsingThroughIpc<TObject, TInterface>(int pluginId)
         {
+            lock (ChannelName)
+            {
+                if (ChannelServices.GetChannel(ChannelName) == null)
+                {
+                    var properties = new Hashtable { { "name", ChannelName }, { "portName", ChannelName } };
+                    var serverSink = new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Full };
+                    ChannelServices.RegisterChannel(new IpcChannel(properties, null, serverSink), false);
+                }
+            }
+            RemotingServices.Marshal(Starting, "plugin-" + pluginId);
             logWrapper.Log.InfoFormat("IPC: {0} registered as {1} for plug-in {2}", typeof(TObject).Name,
                 typeof(TInterface).Name, pluginId);
+        }
+
+        /// <summary>The host's side: a proxy of the plug-in registered under the id.</summary>
+        public static TInterface Connect<TInterface>(int pluginId)
+        {
+            return (TInterface)Activator.GetObject(typeof(TInterface), $"ipc://{ChannelName}/plugin-{pluginId}");
         }
     }
 
@@ -140,6 +170,7 @@ namespace Brarovo.IntegrationPlugin
         /// <summary>Registers the plug-in, starts it and runs its periodical process every period.</summary>
         public void Start(int pluginId, TimeSpan period)
         {
+            RemotingHelper.Starting = this;
             RegisterSingletonObjectForUsingThroughIpc(pluginId);
             OnStart();
             timer = new Timer(state => RunScheduled(period), null, period, Timeout.InfiniteTimeSpan);
@@ -149,6 +180,12 @@ namespace Brarovo.IntegrationPlugin
         {
             timer?.Dispose();
             timer = null;
+            RemotingServices.Disconnect(this);
+        }
+
+        public override object InitializeLifetimeService()
+        {
+            return null;
         }
 
         public void ForcedRunProcess()
