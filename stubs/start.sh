@@ -11,8 +11,8 @@ forecast_url=${BRAROVO_FORECAST_URL:-http://127.0.0.1:58480/}
 pg_data=$root/pg
 mkdir -p "$root"
 
-pg_bin=$(ls -d /usr/lib/postgresql/*/bin 2>/dev/null | sort -V | tail -1)
-[ -n "$pg_bin" ] || pg_bin=$(dirname "$(command -v initdb)")
+pg_initdb=$(ls /usr/lib/postgresql/*/bin/initdb 2>/dev/null | sort -V | tail -1)
+pg_bin=$(dirname "${pg_initdb:-$(command -v initdb)}")
 as_pg() { if [ "$(id -u)" = 0 ]; then runuser -u postgres -- "$@"; else "$@"; fi; }
 psql_pg() { PGOPTIONS="-c client_min_messages=warning" as_pg "$pg_bin/psql" -h "$pg_data" -p "$pg_port" -v ON_ERROR_STOP=1 -q "$@"; }
 
