@@ -74,18 +74,13 @@ namespace Brarovo.Integration.JDE.Tests
             Assert.Equal("Operation was successful", GuiUtil.LastMessage);
         }
 
-        private static int Count(string database, string table)
-        {
-            return Convert.ToInt32(Host.Rows(database, "SELECT count(*) FROM " + table).Single()[0]);
-        }
-
         [Fact]
         public void ExportButtonRunsOnlyTheCheckedExportsForTheChosenPeriod()
         {
             Export(Monday.AddDays(1), Monday.AddDays(1), 1);
 
             Assert.Equal(new[] { "11-10" }, Host.Rows("wb", "SELECT to_char(business_date, 'MM-DD') FROM weekly_bank_tenders_stg1").Select(r => r[0]));
-            Assert.Equal(0, Count("jde", "f0911z1") + Count("wb", "braratro_employee_import_stg1"));
+            Assert.Equal(0, Host.Count("jde", "f0911z1") + Host.Count("wb", "braratro_employee_import_stg1"));
             Assert.True(Find<SimpleButton>(b => b.Text == "Export").Enabled);
             Assert.False(Find<SimpleButton>(b => b.Text == "Cancel").Visible);
         }
@@ -96,11 +91,11 @@ namespace Brarovo.Integration.JDE.Tests
             EventHandler cancel = (sender, e) => control.Invoke(new Action(() => Find<SimpleButton>(b => b.Text == "Cancel").PerformClick()));
             plugin.ProcessStarted += cancel;
             Export(Monday, Monday, 2);
-            Assert.Equal(0, Count("wb", "braratro_employee_import_stg1"));
+            Assert.Equal(0, Host.Count("wb", "braratro_employee_import_stg1"));
 
             plugin.ProcessStarted -= cancel;
             Export(Monday, Monday, 2);
-            Assert.Equal(1, Count("wb", "braratro_employee_import_stg1"));
+            Assert.Equal(1, Host.Count("wb", "braratro_employee_import_stg1"));
         }
     }
 }

@@ -83,6 +83,11 @@ namespace Brarovo.Integration.JDE.Tests
             }
         }
 
+        public static int Count(string database, string table)
+        {
+            return Convert.ToInt32(Rows(database, "SELECT count(*) FROM " + table).Single()[0]);
+        }
+
         private static void Execute(string database, string sql)
         {
             using (var connection = Open(database))

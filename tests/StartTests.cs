@@ -46,11 +46,6 @@ namespace Brarovo.Integration.JDE.Tests
                                      $"NextJdeDate='{before}' LastWbDate='{before}' OnlyManual='{onlyManual}'");
         }
 
-        private static int Count(string database, string table)
-        {
-            return Convert.ToInt32(Host.Rows(database, "SELECT count(*) FROM " + table).Single()[0]);
-        }
-
         [Fact]
         public void ScheduledRunExportsEverythingAndSavesItsProgress()
         {
@@ -58,9 +53,9 @@ namespace Brarovo.Integration.JDE.Tests
 
             RunOnce(plugin);
 
-            Assert.Equal(10, Count("jde", "f0911z1"));
-            Assert.Equal(2, Count("wb", "weekly_bank_tenders_stg1"));
-            Assert.Equal(1, Count("wb", "braratro_employee_import_stg1"));
+            Assert.Equal(10, Host.Count("jde", "f0911z1"));
+            Assert.Equal(2, Host.Count("wb", "weekly_bank_tenders_stg1"));
+            Assert.Equal(1, Host.Count("wb", "braratro_employee_import_stg1"));
             var saved = new JdeIntegrationSettings();
             saved.Load(plugin.SavedSettings);
             Assert.Equal(5, saved.LastUserRevision);
@@ -75,7 +70,7 @@ namespace Brarovo.Integration.JDE.Tests
 
             RunOnce(plugin);
 
-            Assert.Equal(0, Count("jde", "f0911z1") + Count("wb", "weekly_bank_tenders_stg1") + Count("wb", "braratro_employee_import_stg1"));
+            Assert.Equal(0, Host.Count("jde", "f0911z1") + Host.Count("wb", "weekly_bank_tenders_stg1") + Host.Count("wb", "braratro_employee_import_stg1"));
             Assert.Null(plugin.SavedSettings);
         }
 

@@ -54,7 +54,7 @@ namespace Brarovo.Integration.JDE.Tests
             Host.Order(store, Monday.AddDays(1), 5, 15, payments: ("Card", 15m));
             Assert.Empty(Run());
             Assert.Equal(new[] { "11-09|101|1|80.00", "11-09|101|2|40.00", "11-10|101|2|75.00" }, Table("weekly_bank_tenders_stg1"));
-            Assert.Equal(new[] { "3|3|2", "3|3|2" }, Table("weekly_banking_interface_pkg.stg_import_calls ORDER BY id --", "tenders, cash, diffs"));
+            Assert.Equal(new[] { "3|3|2", "3|3|2" }, Table("weekly_banking_interface_pkg.stg_import_calls", "tenders, cash, diffs"));
         }
 
         [Fact]
@@ -67,7 +67,7 @@ namespace Brarovo.Integration.JDE.Tests
             Assert.StartsWith("There are not closed sessions: ", error.Message);
             Assert.Contains("/7/", error.Message);
             Assert.Empty(Table("weekly_bank_tenders_stg1"));
-            Assert.Empty(Table("weekly_banking_interface_pkg.stg_import_calls ORDER BY id --", "tenders, cash, diffs"));
+            Assert.Empty(Table("weekly_banking_interface_pkg.stg_import_calls", "tenders, cash, diffs"));
             Assert.Contains(Host.Log.GetEvents(), e => e.LoggerName.EndsWith("IntegrationNotificationHelper") && e.RenderedMessage.Contains("/7/"));
 
             Assert.Empty(Run(ignoreNotClosedSessions: true));

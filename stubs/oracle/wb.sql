@@ -10,14 +10,7 @@ CREATE TABLE IF NOT EXISTS weekly_bank_tenders_stg1 (
     PRIMARY KEY (business_date, store_id, tender_type)
 );
 
-CREATE TABLE IF NOT EXISTS weekly_bank_cash_mgt_stg1 (
-    business_date timestamp(0) NOT NULL,
-    store_id integer NOT NULL,
-    tender_type integer NOT NULL,
-    amount numeric(15, 2),
-    insert_dt timestamp(0),
-    PRIMARY KEY (business_date, store_id, tender_type)
-);
+CREATE TABLE IF NOT EXISTS weekly_bank_cash_mgt_stg1 (LIKE weekly_bank_tenders_stg1 INCLUDING ALL);
 
 CREATE TABLE IF NOT EXISTS weekly_bnk_sls_tndr_diff_stg1 (
     business_date timestamp(0) NOT NULL,
