@@ -32,9 +32,9 @@ namespace Brarovo.Integration.JDE.Tests
             Host.Reset();
             var department = Host.Department("101");
             var stores = new List<Store> { Host.Store(department), Host.Store(department) };
-            var cheese = new Product { Name = "Cheese", Groups = { "Food", "Dairy" } };
-            var cola = new Product { Name = "Cola", Groups = { "Drinks" } };
-            var soap = new Product { Name = "Soap", Groups = { "Supplies" } };
+            var cheese = new Product { Groups = { "Food", "Dairy" } };
+            var cola = new Product { Groups = { "Drinks" } };
+            var soap = new Product { Groups = { "Supplies" } };
             EntityManager.INSTANCE.Add(
                 new StockBalance { Store = stores[0], Product = cheese, Date = new DateTime(2026, 11, 1), Amount = 100 },
                 new StockBalance { Store = stores[1], Product = cheese, Date = new DateTime(2026, 11, 2), Amount = 20 },

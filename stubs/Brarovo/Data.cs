@@ -135,8 +135,6 @@ namespace Brarovo.Data
     /// <summary>A product with its group path from the top level down.</summary>
     public class Product : Entity
     {
-        public string Name { get; set; }
-
         public List<string> Groups { get; set; } = new List<string>();
 
         public string GetGroupNameByLevel(int level)

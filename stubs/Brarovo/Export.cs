@@ -45,17 +45,14 @@ namespace BrarovoExport.Core
 {
     public class ExternalDocumentType
     {
-        public static readonly ExternalDocumentType SESSION_ORDERS = new ExternalDocumentType(1, "Session orders");
+        public static readonly ExternalDocumentType SESSION_ORDERS = new ExternalDocumentType(1);
 
-        private ExternalDocumentType(int id, string name)
+        private ExternalDocumentType(int id)
         {
             Id = id;
-            Name = name;
         }
 
         public int Id { get; private set; }
-
-        public string Name { get; private set; }
     }
 
     /// <summary>The lines of one document type loaded for one store.</summary>

@@ -30,13 +30,6 @@ namespace Brarovo.Framework.Common
 
     public interface IPlugin
     {
-        string DisplayName { get; }
-
-        void LoadSettings(string settingsXml);
-
-        Type GetControlPanelType();
-
-        void ForcedRunProcess();
     }
 
     public interface IPluginControl

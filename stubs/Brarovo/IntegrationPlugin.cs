@@ -81,8 +81,6 @@ namespace Brarovo.IntegrationPlugin
 
     public enum ProblemSeverity
     {
-        INFO,
-        WARNING,
         ERROR
     }
 
@@ -162,10 +160,7 @@ namespace Brarovo.IntegrationPlugin
 
         public abstract void LoadSettings(string settingsXml);
 
-        public virtual Type GetControlPanelType()
-        {
-            return null;
-        }
+        public abstract Type GetControlPanelType();
 
         /// <summary>Registers the plug-in, starts it and runs its periodical process every period.</summary>
         public void Start(int pluginId, TimeSpan period)

@@ -23,8 +23,6 @@ namespace DevExpress.XtraEditors
     /// <summary>The editor's properties object; BeginInit and EndInit do nothing here.</summary>
     public class RepositoryItem : ISupportInitialize
     {
-        public string Caption { get; set; }
-
         public void BeginInit()
         {
         }
@@ -64,7 +62,7 @@ namespace DevExpress.XtraEditors
                 this.owner = owner;
             }
 
-            public new string Caption
+            public string Caption
             {
                 get { return owner.Text; }
                 set { owner.Text = value; }
