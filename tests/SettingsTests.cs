@@ -1,4 +1,8 @@
+using System;
+using System.ComponentModel;
 using System.IO;
+using System.Windows.Forms;
+using System.Windows.Forms.Design;
 using Brarovo.Framework.Common;
 using Brarovo.Integration.JDE.Settings;
 using Xunit;
@@ -60,6 +64,51 @@ namespace Brarovo.Integration.JDE.Tests
             Assert.Equal(new[] { "JDE.LOCAL", "WB" }, OracleManager.LoadTNSNames(file));
             File.Delete(file);
             Assert.Empty(OracleManager.LoadTNSNames(file));
+        }
+
+        /// <summary>Plays the property grid: shows the editor's drop-down and lets the user edit it.</summary>
+        private class GridDropDown : IServiceProvider, IWindowsFormsEditorService, ITypeDescriptorContext
+        {
+            private readonly Action<Control> edit;
+
+            public GridDropDown(object instance, Action<Control> edit)
+            {
+                Instance = instance;
+                this.edit = edit;
+            }
+
+            public object Instance { get; }
+            public IContainer Container => null;
+            public PropertyDescriptor PropertyDescriptor => null;
+            public object GetService(Type serviceType) => serviceType == typeof(IWindowsFormsEditorService) ? this : null;
+            public bool OnComponentChanging() => true;
+            public void OnComponentChanged() { }
+            public void CloseDropDown() { }
+            public DialogResult ShowDialog(Form dialog) => DialogResult.OK;
+
+            public void DropDownControl(Control control)
+            {
+                using (var form = new Form())
+                {
+                    form.Controls.Add(control);
+                    form.Show();
+                    edit(control);
+                    form.Controls.Remove(control);
+                }
+            }
+        }
+
+        [Fact]
+        public void PaymentTypesEditorGivesTheGridTheEditedList()
+        {
+            var settings = new JdeIntegrationSettings();
+            settings.Load(Xml);
+            var grid = new GridDropDown(settings, control => ((DataGridView)control.Controls[0]).Rows[1].Cells[0].Value = "Visa");
+
+            var value = new TenderTypesEditor().EditValue(grid, grid, settings.TenderTypes);
+
+            Assert.Same(settings.TenderTypes, value);
+            Assert.Equal("1:Cash; 2:Visa", new TenderTypeConverter().ConvertToString(value));
         }
     }
 }

@@ -31,9 +31,9 @@ namespace Brarovo.Integration.JDE.Settings
                 var settings = (JdeIntegrationSettings)context.Instance;
                 var control = new TenderTypesControl(settings.TenderTypes);
                 editorService.DropDownControl(control);
-                // The new list is set on the settings object directly; the returned value is the
-                // old reference, so the grid's own assignment writes the old list.
-                settings.TenderTypes = control.GetValues();
+                // The new list is set on the settings object and returned, so the grid's own
+                // assignment keeps it.
+                value = settings.TenderTypes = control.GetValues();
             }
             return value;
         }
