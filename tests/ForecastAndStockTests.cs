@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Brarovo.Data;
-using Brarovo.Integration.JDE.Engine;
 using Xunit;
 
 namespace Brarovo.Integration.JDE.Tests
@@ -27,37 +26,39 @@ namespace Brarovo.Integration.JDE.Tests
         }
 
         [Fact]
-        public void StockBalancesConvertToLedgerLinesPerDepartment()
+        public void ScheduledRunsWriteStockLinesForTheWeeksLastDayThenOnlyTheirDifference()
         {
             Host.Reset();
+            var monday = DateTime.Today.AddDays(-7 - ((int)DateTime.Today.DayOfWeek + 6) % 7);
+            var sunday = monday.AddDays(-1);
             var department = Host.Department("101");
             var stores = new List<Store> { Host.Store(department), Host.Store(department) };
             var cheese = new Product { Groups = { "Food", "Dairy" } };
             var cola = new Product { Groups = { "Drinks" } };
-            var soap = new Product { Groups = { "Supplies" } };
             EntityManager.INSTANCE.Add(
-                new StockBalance { Store = stores[0], Product = cheese, Date = new DateTime(2026, 11, 1), Amount = 100 },
-                new StockBalance { Store = stores[1], Product = cheese, Date = new DateTime(2026, 11, 2), Amount = 20 },
-                new StockBalance { Store = stores[0], Product = cheese, Date = new DateTime(2026, 11, 10), Amount = -30 },
-                new StockBalance { Store = stores[1], Product = cola, Date = new DateTime(2026, 11, 3), Amount = 50 },
-                new StockBalance { Store = stores[0], Product = soap, Date = new DateTime(2026, 11, 3), Amount = 7 },
-                new StockBalance { Store = Host.Store(Host.Department("102")), Product = cola, Date = new DateTime(2026, 11, 3), Amount = 9 });
-
-            var balances = new DataLoader(new JdeIntegrationPlugin()).GetProductBalancies(new DateTime(2026, 11, 9), stores);
-            var creator = new JdeRecordCreator();
-            creator.SetPeriod("2026W46", "P11");
-            var typeGroups = new Dictionary<string, List<string>>
+                new StockBalance { Store = stores[0], Product = cheese, Date = sunday.AddDays(-6), Amount = 100 },
+                new StockBalance { Store = stores[1], Product = cheese, Date = sunday, Amount = 20 },
+                new StockBalance { Store = stores[1], Product = cola, Date = sunday, Amount = 50 },
+                new StockBalance { Store = stores[0], Product = cola, Date = monday, Amount = 4 },
+                new StockBalance { Store = Host.Store(Host.Department("102")), Product = cola, Date = sunday, Amount = 9 });
+            Func<DateTime, JdeIntegrationPlugin> plugin = next =>
             {
-                { "S140100.100", new List<string> { "Food" } },
-                { "X594000.100", new List<string> { "Drinks" } }
+                var created = new JdeIntegrationPlugin();
+                created.LoadSettings(Host.SettingsXml($"JDEDepartments='101;102' NextJdeDate='{next:MM/dd/yyyy}'")
+                    .Replace(" /></settings>", "><ji S140100.100='Food' X594000.100='Drinks' /></ph></settings>"));
+                return created;
             };
-            var records = new InventoryToJdeConvertor(creator, 100000).Convert(new DateTime(2026, 11, 9), balances, typeGroups, new List<JdeRecord>(), 0);
+            Func<string[]> lines = () => Host.Rows("jde", "SELECT vnedtn LIKE '%-1', vnedln, vnmcu, vnobj, vnsub, vnaa FROM f0911z1 " +
+                                                          $"WHERE vndct = 'JI' AND vnedbt = '{JdeRecordCreator.CreateVneDbt(sunday)}' ORDER BY 1, 2")
+                .Select(r => string.Join("|", r)).ToArray();
 
-            Assert.Equal(new[]
-            {
-                "100000|75000101|140100|100|120|Stock on hand live P11|JI",
-                "100001|75000101|594000|100|-170|Stock on hand live P11|JI"
-            }, records.Select(r => $"{r.VNEDLN}|{r.VNMCU}|{r.VNOBJ}|{r.VNSUB}|{r.VNAA}|{r.VNEXA}|{r.VNDCT}"));
+            Host.RunOnce(plugin(monday));
+            var mondayLines = new[] { "False|100000|75000101|140100|100|120.00", "False|100001|75000101|594000|100|-170.00", "False|100002|75000102|594000|100|-9.00" };
+            Assert.Equal(mondayLines, lines());
+
+            EntityManager.INSTANCE.Add(new StockBalance { Store = stores[0], Product = cheese, Date = sunday.AddDays(-1), Amount = -30 });
+            Host.RunOnce(plugin(monday.AddDays(1)));
+            Assert.Equal(mondayLines.Concat(new[] { "True|100000|75000101|140100|100|-30.00", "True|100001|75000101|594000|100|30.00" }), lines());
         }
     }
 }

@@ -56,6 +56,21 @@ namespace Brarovo.Integration.JDE.Tests
             return errors;
         }
 
+        /// <summary>Lets the host's timer run the scheduled export once.</summary>
+        public static void RunOnce(JdeIntegrationPlugin plugin)
+        {
+            using (var stopped = new System.Threading.ManualResetEventSlim())
+            {
+                plugin.ProcessStopped += (sender, e) =>
+                {
+                    plugin.Stop();
+                    stopped.Set();
+                };
+                plugin.Start(1, TimeSpan.FromMilliseconds(50));
+                Assert.True(stopped.Wait(TimeSpan.FromMinutes(3)));
+            }
+        }
+
         /// <summary>Empties the back office and the tables of the two databases.</summary>
         public static void Reset()
         {

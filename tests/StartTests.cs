@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using Brarovo.Common;
 using Brarovo.Data;
 using Brarovo.Integration.JDE.Settings;
@@ -15,20 +14,6 @@ namespace Brarovo.Integration.JDE.Tests
         public StartTests()
         {
             Host.Reset();
-        }
-
-        private static void RunOnce(JdeIntegrationPlugin plugin)
-        {
-            using (var stopped = new ManualResetEventSlim())
-            {
-                plugin.ProcessStopped += (sender, e) =>
-                {
-                    plugin.Stop();
-                    stopped.Set();
-                };
-                plugin.Start(1, TimeSpan.FromMilliseconds(50));
-                Assert.True(stopped.Wait(TimeSpan.FromMinutes(3)));
-            }
         }
 
         private static JdeIntegrationPlugin PluginWithLastWeeksSales(string onlyManual)
@@ -51,7 +36,7 @@ namespace Brarovo.Integration.JDE.Tests
         {
             var plugin = PluginWithLastWeeksSales("False");
 
-            RunOnce(plugin);
+            Host.RunOnce(plugin);
 
             Assert.Equal(10, Host.Count("jde", "f0911z1"));
             Assert.Equal(2, Host.Count("wb", "weekly_bank_tenders_stg1"));
@@ -68,7 +53,7 @@ namespace Brarovo.Integration.JDE.Tests
         {
             var plugin = PluginWithLastWeeksSales("True");
 
-            RunOnce(plugin);
+            Host.RunOnce(plugin);
 
             Assert.Equal(0, Host.Count("jde", "f0911z1") + Host.Count("wb", "weekly_bank_tenders_stg1") + Host.Count("wb", "braratro_employee_import_stg1"));
             Assert.Null(plugin.SavedSettings);
@@ -83,7 +68,7 @@ namespace Brarovo.Integration.JDE.Tests
             var errors = new System.Collections.Generic.List<Exception>();
             plugin.OnError += (sender, e) => errors.Add(e.GetException());
 
-            RunOnce(plugin);
+            Host.RunOnce(plugin);
 
             Assert.Equal(BackVisualizationMode.Chain, Edition.CurrentEdition);
             Assert.DoesNotContain(errors, e => e is NullReferenceException);

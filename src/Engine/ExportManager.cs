@@ -185,7 +185,8 @@ namespace Brarovo.Integration.JDE.Engine
                     beginDay = new DateTime(periods.Previous.WeekEnd.Year, periods.Previous.WeekEnd.Month, 1);
                 }
 
-                if (!ExportSalesJde(loader, beginDay, setEndDayFunc.Invoke(periods.Previous.WeekEnd), amendmentValue))
+                if (!ExportSalesJde(loader, beginDay, setEndDayFunc.Invoke(periods.Previous.WeekEnd), amendmentValue)
+                    || !ExportByInventory(loader, beginDay, setEndDayFunc.Invoke(periods.Previous.WeekEnd), amendmentValue))
                 {
                     logWrapper.Log.WarnFormat("Export was failed");
                     return false;
@@ -227,7 +228,8 @@ namespace Brarovo.Integration.JDE.Engine
                     // a week from the 29th to the 4th this exports the 29th up to the last day of
                     // that month.
                     var endDay = new DateTime(period.WeekEnd.Year, period.WeekEnd.Month, 1).AddDays(-1);
-                    if (!ExportSalesJde(loader, period.WeekStart, setEndDayFunc.Invoke(endDay), amendmentValue))
+                    if (!ExportSalesJde(loader, period.WeekStart, setEndDayFunc.Invoke(endDay), amendmentValue)
+                        || !ExportByInventory(loader, period.WeekStart, setEndDayFunc.Invoke(endDay), amendmentValue))
                     {
                         logWrapper.Log.WarnFormat("Export was failed");
                         return false;
