@@ -40,6 +40,8 @@ namespace Example
         [STAThread]
         public static void Main(string[] args)
         {
+            // The Oracle client looks up net service names in the tnsnames.ora of this folder.
+            Environment.SetEnvironmentVariable("TNS_ADMIN", Environment.GetEnvironmentVariable("TNS_ADMIN") ?? Folder);
             BasicConfigurator.Configure();
             var repository = (Hierarchy)LogManager.GetRepository();
             repository.Root.Level = Level.Info;

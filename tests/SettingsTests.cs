@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
+using Brarovo.Data;
 using Brarovo.Framework.Common;
 using Brarovo.Integration.JDE.Settings;
 using Xunit;
@@ -64,6 +65,35 @@ namespace Brarovo.Integration.JDE.Tests
             Assert.Equal(new[] { "JDE.LOCAL", "WB" }, OracleManager.LoadTNSNames(file));
             File.Delete(file);
             Assert.Empty(OracleManager.LoadTNSNames(file));
+        }
+
+        [Fact]
+        public void ExportToANetServiceNameConnectsThroughTheTnsFile()
+        {
+            Host.Reset();
+            EntityManager.INSTANCE.Add(new User { Employee = true, FirstName = "Ann", LastName = "Smith", Revision = 5,
+                MainRole = new Role { NameLocal = "Cook" }, PreferredDepartment = Host.Department("101") });
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            File.WriteAllText(Path.Combine(folder, "tnsnames.ora"), "# tnsnames.ora\nWB.LOCAL =\n  (DESCRIPTION =\n" +
+                "    (ADDRESS = (PROTOCOL = TCP)(HOST = 127.0.0.1)(PORT = 54329))\n    (CONNECT_DATA = (SERVICE_NAME = wb)))\n");
+            Environment.SetEnvironmentVariable("TNS_ADMIN", folder);
+            try
+            {
+                Func<string, JdeIntegrationPlugin> plugin = name =>
+                {
+                    var created = new JdeIntegrationPlugin();
+                    created.LoadSettings(Host.SettingsXml("UserDepartments='101'").Replace("127.0.0.1:54329/wb", name));
+                    return created;
+                };
+                Assert.Contains("NO.LOCAL", Assert.Single(Host.RunManual(plugin("NO.LOCAL"), DateTime.Today, DateTime.Today, IntegrationTypes.Optimize)).Message);
+                Assert.Empty(Host.RunManual(plugin("wb.local"), DateTime.Today, DateTime.Today, IntegrationTypes.Optimize));
+                Assert.Equal(1, Host.Count("wb", "braratro_employee_import_stg1"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TNS_ADMIN", null);
+                Directory.Delete(folder, true);
+            }
         }
 
         /// <summary>Plays the property grid: shows the editor's drop-down and lets the user edit it.</summary>

@@ -2,10 +2,12 @@
 // NHibernate's OracleManagedDataClientDriver and its batcher reach, by reflection too. Every
 // statement is handed on to PostgreSQL through Npgsql; only identifiers holding '#', which
 // PostgreSQL can't read unquoted, are rewritten. Data Source is EZConnect "host:port/service",
-// the service being the PostgreSQL database; the pool keys are ignored.
+// the service being the PostgreSQL database, or a net service name looked up in tnsnames.ora (in
+// the folder TNS_ADMIN names, else the current directory); the pool keys are ignored.
 using System;
 using System.Data;
 using System.Data.Common;
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using Npgsql;
@@ -105,7 +107,7 @@ namespace Oracle.ManagedDataAccess.Client
             {
                 var match = EzConnect.Match(dataSource.ToString());
                 if (!match.Success)
-                    throw new ArgumentException("Data Source must be host:port/service, not " + dataSource);
+                    match = EzConnect.Match(FromTnsNames(dataSource.ToString()));
                 target.Host = match.Groups["host"].Value;
                 if (match.Groups["port"].Success)
                     target.Port = int.Parse(match.Groups["port"].Value);
@@ -116,6 +118,25 @@ namespace Oracle.ManagedDataAccess.Client
             if (oracle.TryGetValue("Password", out var password))
                 target.Password = password.ToString();
             return target.ConnectionString;
+        }
+
+        /// <summary>The entry's HOST, PORT and SERVICE_NAME as EZConnect.</summary>
+        private static string FromTnsNames(string name)
+        {
+            var folder = Environment.GetEnvironmentVariable("TNS_ADMIN");
+            var file = Path.Combine(string.IsNullOrEmpty(folder) ? Directory.GetCurrentDirectory() : folder, "tnsnames.ora");
+            var text = File.Exists(file) ? Regex.Replace(File.ReadAllText(file), "#.*", "") : "";
+            var start = Regex.Match(text, @"^\s*" + Regex.Escape(name) + @"\s*=", RegexOptions.Multiline | RegexOptions.IgnoreCase);
+            if (!start.Success)
+                throw new ArgumentException($"TNS name {name} is not in {file}");
+            // The entry ends where its parentheses close.
+            var end = start.Index + start.Length;
+            for (var depth = 0; end < text.Length && (text[end] != ')' || --depth > 0); end++)
+                depth += text[end] == '(' ? 1 : 0;
+            var entry = text.Substring(start.Index, end - start.Index);
+            Func<string, string> value = key => Regex.Match(entry, @"\(\s*" + key + @"\s*=\s*([^)\s]+)", RegexOptions.IgnoreCase).Groups[1].Value;
+            var port = value("PORT");
+            return value("HOST") + (port.Length > 0 ? ":" + port : "") + "/" + value("SERVICE_NAME");
         }
     }
 
