@@ -85,13 +85,16 @@ namespace Example
             plugin.Start(1, Timeout.InfiniteTimeSpan);
             var panel = (Control)Activator.CreateInstance(plugin.GetControlPanelType());
             ((IPluginControl)panel).Plugin = RemotingHelper.Connect<IPlugin>(1);
+            var designedWidth = panel.Width;
             panel.Dock = DockStyle.Fill;
             var grid = new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = plugin.Settings };
-            var split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 360 };
+            var split = new SplitContainer { Dock = DockStyle.Fill, FixedPanel = FixedPanel.Panel1 };
             split.Panel1.Controls.Add(panel);
             split.Panel2.Controls.Add(grid);
             var form = new Form { Text = plugin.DisplayName, Width = 900, Height = 600 };
             form.Controls.Add(split);
+            // Once the window has its size, the control panel gets its designed width.
+            form.Load += (sender, e) => split.SplitterDistance = designedWidth;
             form.FormClosed += (sender, e) => WriteSettings(((IntegrationSettings)plugin.Settings).GetSettingsAsString());
             Application.Run(form);
         }
