@@ -133,12 +133,25 @@ namespace Brarovo.Integration.JDE.Tests
         {
             var settings = new JdeIntegrationSettings();
             settings.Load(Xml);
-            var grid = new GridDropDown(settings, control => ((DataGridView)control.Controls[0]).Rows[1].Cells[0].Value = "Visa");
+            var grid = new GridDropDown(settings, control =>
+            {
+                // As the user does: types into the empty last row's cells, then clicks another row.
+                var view = (DataGridView)control.Controls[0];
+                view.Rows[1].Cells[0].Value = "Visa";
+                foreach (var (cell, text) in new[] { (0, "Voucher"), (1, "3") })
+                {
+                    view.CurrentCell = view.Rows[2].Cells[cell];
+                    view.BeginEdit(true);
+                    view.EditingControl.Text = text;
+                    view.NotifyCurrentCellDirty(true);
+                }
+                view.CurrentCell = view.Rows[0].Cells[0];
+            });
 
             var value = new TenderTypesEditor().EditValue(grid, grid, settings.TenderTypes);
 
             Assert.Same(settings.TenderTypes, value);
-            Assert.Equal("1:Cash; 2:Visa", new TenderTypeConverter().ConvertToString(value));
+            Assert.Equal("1:Cash; 2:Visa; 3:Voucher", new TenderTypeConverter().ConvertToString(value));
         }
     }
 }

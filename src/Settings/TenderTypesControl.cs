@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Windows.Forms;
 
@@ -7,27 +6,25 @@ namespace Brarovo.Integration.JDE.Settings
 {
     /// <summary>
     /// Drop-down grid of payment types, Name and Key per row, that the user can add to, change and
-    /// delete; it edits copies, so the list it was given stays as it was.
+    /// delete; the grid holds its own copies, so the list it was given stays as it was.
     /// </summary>
     public class TenderTypesControl : UserControl
     {
-        private readonly BindingList<TenderTypeInfo> rows;
         private readonly DataGridView grid;
 
         public TenderTypesControl(List<TenderTypeInfo> tenderTypes)
         {
-            rows = new BindingList<TenderTypeInfo>((tenderTypes ?? new List<TenderTypeInfo>())
-                .Select(t => new TenderTypeInfo(t.Key, t.Name)).ToList());
             grid = new DataGridView
             {
                 Dock = DockStyle.Fill,
-                AutoGenerateColumns = false,
                 AllowUserToAddRows = true,
                 AllowUserToDeleteRows = true
             };
-            grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "Name", HeaderText = "Name" });
-            grid.Columns.Add(new DataGridViewTextBoxColumn { DataPropertyName = "Key", HeaderText = "Key" });
-            grid.DataSource = rows;
+            grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Name" });
+            // An int column, so the grid refuses a key that isn't a whole number.
+            grid.Columns.Add(new DataGridViewTextBoxColumn { HeaderText = "Key", CellTemplate = new DataGridViewTextBoxCell { ValueType = typeof(int) } });
+            foreach (var type in tenderTypes ?? new List<TenderTypeInfo>())
+                grid.Rows.Add(type.Name, type.Key);
             Controls.Add(grid);
             Height = 150;
         }
@@ -35,7 +32,8 @@ namespace Brarovo.Integration.JDE.Settings
         public List<TenderTypeInfo> GetValues()
         {
             grid.EndEdit();
-            return rows.ToList();
+            return grid.Rows.Cast<DataGridViewRow>().Where(row => !row.IsNewRow)
+                .Select(row => new TenderTypeInfo((int?)row.Cells[1].Value ?? 0, (string)row.Cells[0].Value)).ToList();
         }
     }
 }
