@@ -44,11 +44,11 @@ namespace Brarovo.Integration.JDE.Tests
 
         /// <summary>Runs the checked exports as the control panel does; gives the errors the plug-in raised.</summary>
         public static List<Exception> RunManual(JdeIntegrationPlugin plugin, DateTime from, DateTime to, IntegrationTypes type,
-            bool ignoreNotClosedSessions = true)
+            bool ignoreNotClosedSessions = true, IntegrationTypes? also = null)
         {
             var dto = new ManualSettingsDto { IsManual = true, DateFrom = from, DateTo = to, IgnoreNotClosedSessions = ignoreNotClosedSessions };
             foreach (IntegrationTypes t in Enum.GetValues(typeof(IntegrationTypes)))
-                dto.IntegrationTypesMap[t] = t == type;
+                dto.IntegrationTypesMap[t] = t == type || t == also;
             plugin.InitUiSettings(dto);
             var errors = new List<Exception>();
             plugin.OnError += (sender, e) => errors.Add(e.GetException());

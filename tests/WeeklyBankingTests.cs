@@ -20,7 +20,7 @@ namespace Brarovo.Integration.JDE.Tests
             Host.Reset();
             store = Host.Store(Host.Department("101"));
             Host.Store(Host.Department("102"));
-            plugin = Host.CreatePlugin("WBDepartments='101' WBPaymentTypes='Cash|1;Card|2'");
+            plugin = Host.CreatePlugin("WBDepartments='101' WBPaymentTypes='Cash|1;Card|2' UserDepartments='101'");
             EntityManager.INSTANCE.Add(
                 new CashSession { Number = 1, OperDay = Monday, OpenDate = Monday.AddHours(8), CloseDate = Monday.AddHours(23) },
                 new CashSession { Number = 2, OperDay = Monday.AddDays(1), OpenDate = Monday.AddHours(32), CloseDate = Monday.AddHours(47) });
@@ -61,14 +61,17 @@ namespace Brarovo.Integration.JDE.Tests
         public void OpenSessionStopsTheExportAndIsReported()
         {
             Host.Order(store, Monday, 1, 90, payments: ("Cash", 90m));
-            EntityManager.INSTANCE.Add(new CashSession { Number = 7, OperDay = Monday, OpenDate = Monday.AddHours(9) });
+            EntityManager.INSTANCE.Add(new CashSession { Number = 7, OperDay = Monday, OpenDate = Monday.AddHours(9) },
+                new User { Employee = true, FirstName = "Ann", LastName = "Smith", Revision = 1, MainRole = new Role { NameLocal = "Cook" },
+                    PreferredDepartment = store.DepartmentEntity });
 
-            var error = Assert.Single(Run());
+            var error = Assert.Single(Host.RunManual(plugin, Monday, Monday.AddDays(1), IntegrationTypes.WeeklyBanking, false, IntegrationTypes.Optimize));
             Assert.StartsWith("There are not closed sessions: ", error.Message);
             Assert.Contains("/7/", error.Message);
             Assert.Empty(Table("weekly_bank_tenders_stg1"));
             Assert.Empty(Table("weekly_banking_interface_pkg.stg_import_calls", "tenders, cash, diffs"));
             Assert.Contains(Host.Log.GetEvents(), e => e.LoggerName.EndsWith("IntegrationNotificationHelper") && e.RenderedMessage.Contains("/7/"));
+            Assert.Equal(1, Host.Count("wb", "braratro_employee_import_stg1"));
 
             Assert.Empty(Run(ignoreNotClosedSessions: true));
             Assert.Single(Table("weekly_bank_tenders_stg1"));

@@ -352,13 +352,13 @@ namespace Brarovo.Integration.JDE.Engine
             bool ignoreNotClosedSessions,
             bool manual)
         {
-            if (!IsSessionsClosed(from, to, ignoreNotClosedSessions))
-            {
-                return;
-            }
-
             try
             {
+                if (!IsSessionsClosed(from, to, ignoreNotClosedSessions))
+                {
+                    return;
+                }
+
                 var stores = GetStores(IsWbExported).Select(s => s.Id).ToList();
                 var orders = GetOrders(loader, stores, from, to);
 
