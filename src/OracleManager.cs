@@ -23,7 +23,7 @@ namespace Brarovo.Integration.JDE
 
             try
             {
-                string pattern = "[\\n][\\s]*[^\\(][a-zA-Z0-9_.]+[\\s]*";
+                string pattern = "(?:^|[\\n])[\\s]*[^\\(][a-zA-Z0-9_.]+[\\s]*";
                 var path = Path.GetFullPath(file);
                 if (File.Exists(path))
                 {

@@ -46,6 +46,10 @@ namespace Brarovo.Integration.JDE.Tests
                 Assert.Equal(new[] { "Food", "Meat" }, s.InvAccountToGroups["SFood"]);
                 Assert.Equal(new[] { "Drinks" }, s.InvAccountToGroups["CStock"]);
             }
+
+            settings.InvAccountToGroups.Remove("CStock");
+            reloaded.Load(settings.GetSettingsAsString());
+            Assert.Equal(new[] { "SFood" }, reloaded.InvAccountToGroups.Keys);
         }
 
         [Fact]
@@ -63,6 +67,8 @@ namespace Brarovo.Integration.JDE.Tests
                                     "    (CONNECT_DATA = (SERVICE_NAME = jde)))\nWB =\n  (DESCRIPTION = (CONNECT_DATA = (SERVICE_NAME = wb)))\n");
 
             Assert.Equal(new[] { "JDE.LOCAL", "WB" }, OracleManager.LoadTNSNames(file));
+            File.WriteAllText(file, "WB =\n  (DESCRIPTION = (CONNECT_DATA = (SERVICE_NAME = wb)))\n");
+            Assert.Equal(new[] { "WB" }, OracleManager.LoadTNSNames(file));
             File.Delete(file);
             Assert.Empty(OracleManager.LoadTNSNames(file));
         }

@@ -308,10 +308,11 @@ namespace Brarovo.Integration.JDE.Settings
 
             var ji = settings.ChildNodes.Cast<XmlNode>().FirstOrDefault(n => n.Name == ChildJISettings);
             var data = InvAccountToGroups.Select(kvp => new[] { kvp.Key, kvp.Value.Join(ComplexDataSeparator.ToString()) }).ToArray();
-            // With an existing "ji" node, keys removed from the dictionary keep their old
-            // attributes and come back on reload.
+            // An existing "ji" node is cleared first, so keys removed from the dictionary do not
+            // come back on reload.
             if (ji != null)
             {
+                ji.Attributes.RemoveAll();
                 foreach (var item in InvAccountToGroups)
                 {
                     XmlHelper.SetAttribute(ji, item.Key, item.Value.Join(ComplexDataSeparator.ToString()));
