@@ -82,8 +82,8 @@ namespace Brarovo.Integration.JDE
         /// </summary>
         public override bool Equals(object obj)
         {
-            var jdeRecord = (JdeRecord)obj;
-            if (this.VNEDUS == jdeRecord.VNEDUS && this.VNEDBT == jdeRecord.VNEDBT && this.VNEDTN == jdeRecord.VNEDTN && this.VNEDLN == jdeRecord.VNEDLN)
+            var jdeRecord = obj as JdeRecord;
+            if (jdeRecord != null && this.VNEDUS == jdeRecord.VNEDUS && this.VNEDBT == jdeRecord.VNEDBT && this.VNEDTN == jdeRecord.VNEDTN && this.VNEDLN == jdeRecord.VNEDLN)
                 return true;
             return false;
         }
@@ -96,7 +96,7 @@ namespace Brarovo.Integration.JDE
         {
             unchecked
             {
-                var result = GetType().GetHashCode();
+                var result = typeof(JdeRecord).GetHashCode();
                 result = result * 31 ^ VNEDUS.GetHashCode();
                 result = result * 31 ^ VNEDBT.GetHashCode();
                 result = result * 31 ^ VNEDTN.GetHashCode();

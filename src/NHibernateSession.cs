@@ -152,7 +152,10 @@ namespace Brarovo.Integration.JDE
                 }
                 catch (Exception ex)
                 {
-                    transaction.Rollback();
+                    if (transactionsCount == 1 && transaction?.IsActive == true)
+                    {
+                        transaction.Rollback();
+                    }
                     logWrapper.Log.Error("Failed to save record", ex);
                     throw;
 
@@ -174,6 +177,8 @@ namespace Brarovo.Integration.JDE
                 session.Dispose();
                 session = null;
             }
+
+            sessionFactory.Dispose();
         }
 
         /// <summary>

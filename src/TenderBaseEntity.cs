@@ -20,10 +20,9 @@ namespace Brarovo.Integration.JDE {
         /// </summary>
         public override bool Equals(object obj)
         {
-            // A direct cast, so passing null or an object of another type throws rather than
-            // returning false.
-            var tr = (TenderBaseEntity)obj;
-            if (StoreId == tr.StoreId && TenderType == tr.TenderType && BusinessDate == tr.BusinessDate)
+            // Null or an object of another type is not equal.
+            var tr = obj as TenderBaseEntity;
+            if (tr != null && StoreId == tr.StoreId && TenderType == tr.TenderType && BusinessDate == tr.BusinessDate)
                 return true;
             return false;
         }

@@ -23,8 +23,8 @@ namespace Brarovo.Integration.JDE
 
         public override bool Equals(object obj)
         {
-            var tr = (TenderDiffRecord)obj;
-            if (StoreId == tr.StoreId && BusinessDate == tr.BusinessDate)
+            var tr = obj as TenderDiffRecord;
+            if (tr != null && StoreId == tr.StoreId && BusinessDate == tr.BusinessDate)
                 return true;
             return false;
         }
@@ -33,7 +33,7 @@ namespace Brarovo.Integration.JDE
         {
             unchecked
             {
-                var result = GetType().GetHashCode();
+                var result = typeof(TenderDiffRecord).GetHashCode();
                 result = result * 31 ^ StoreId.GetHashCode();
                 result = result * 31 ^ BusinessDate.GetHashCode();
                 return result;
