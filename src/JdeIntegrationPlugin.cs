@@ -97,7 +97,7 @@ namespace Brarovo.Integration.JDE
         /// </summary>
         private void ExportData()
         {
-            logWrapper.Log.InfoFormat("Exporting data" + StartedStr + ".");
+            logWrapper.Log.InfoFormat(ExportingDataStr + StartedStr + DotStr);
             var isManual = false;
             // Exits before any export, so neither cancellation nor the manual flag is reset here.
             if (!ServerSession.IsConnected)
@@ -146,7 +146,7 @@ namespace Brarovo.Integration.JDE
             }
             catch (Exception ex)
             {
-                logWrapper.Log.ErrorFormat("Exporting data" + ErrorStr + ex.Message);
+                logWrapper.Log.ErrorFormat(ExportingDataStr + ErrorStr + ex.Message);
                 this.HandleError(ex);
             }
             finally
@@ -166,7 +166,7 @@ namespace Brarovo.Integration.JDE
                     manualDto.IsManual = false;
                 }
             }
-            logWrapper.Log.InfoFormat("Exporting data" + FinishedStr + DotStr);
+            logWrapper.Log.InfoFormat(ExportingDataStr + FinishedStr + DotStr);
         }
 
         /// <summary>

@@ -147,7 +147,7 @@ namespace Brarovo.Integration.JDE.Engine
                     // the loop for all later days. JdeDate is then left at the last day that fully
                     // succeeded.
                     if (!TryJdeImportByWeek(loader, currentDate, periods, setEndDayFunc)
-                        || !TryJdeIimportByDay(loader, currentDate, periods, setEndDayFunc))
+                        || !TryJdeImportByDay(loader, currentDate, periods, setEndDayFunc))
                     {
                         break;
                     }
@@ -172,7 +172,7 @@ namespace Brarovo.Integration.JDE.Engine
         {
             // Не загружаем заранее, только в первые 2-3 дня недели
             var amendmentValue = (date - periods.Current.WeekStart).Days;
-            if (amendmentValue <= 2)
+            if (amendmentValue <= ForecastConnector.MaxAmendmentValue)
             {
                 jdeRecordCreator.SetPeriod(periods.Previous.FullCode, periods.Previous.Code);
                 var beginDay = periods.Previous.WeekStart;
@@ -200,7 +200,7 @@ namespace Brarovo.Integration.JDE.Engine
             return true;
         }
 
-        private bool TryJdeIimportByDay(DataLoader loader, DateTime date, JDEPeriods periods, Func<DateTime, DateTime> setEndDayFunc)
+        private bool TryJdeImportByDay(DataLoader loader, DateTime date, JDEPeriods periods, Func<DateTime, DateTime> setEndDayFunc)
         {
             // Amendment value here is the day of the month less one, so the 1st gives 0 (no
             // earlier ledger rows are read) and the 2nd and 3rd give 1 and 2.
@@ -323,7 +323,7 @@ namespace Brarovo.Integration.JDE.Engine
                         var query = (System.Linq.Expressions.Expression<Func<JdeRecord, bool>>)
                                     (record => record.VNEDBT == JdeRecordCreator.CreateVneDbt(to)
                                                && record.VNDCT == AccountType.StockAccount.Journal
-                                               && record.VNEDTN.StartsWith("BRARATRO_"));
+                                               && record.VNEDTN.StartsWith(JdeRecordCreator.VneDtnPrefix));
                         using (var session = new NHibernateSession(settings.JdeConnectionString, MappingTypes.JdeTypes))
                         {
                             lastRecords = session.GetRecords(query).ToList();
@@ -430,7 +430,7 @@ namespace Brarovo.Integration.JDE.Engine
                         (System.Linq.Expressions.Expression<Func<JdeRecord, bool>>)
                         (r => rangeDays.Contains(r.VNEDBT)
                               && r.VNDCT == AccountType.SalesAccount.Journal
-                              && r.VNEDTN.StartsWith("BRARATRO_"));
+                              && r.VNEDTN.StartsWith(JdeRecordCreator.VneDtnPrefix));
                     lastRecords = GetLastJdeRecords(query);
                 }
 
