@@ -144,14 +144,14 @@ namespace Brarovo.Integration.JDE
             try
             {
                 string dateTimeText = dateTime.Date.ToString("yyyy-MM-dd");
-                string postUrl = $"{url}/api/calendar/getPeriodByDate/{dateTimeText}";
+                string weekUrl = $"{url}/api/calendar/getPeriodByDate/{dateTimeText}";
                 // The week is looked up first; the period request is sent only when the week
                 // lookup succeeds. Any failure leaves the result null.
-                var calendarWeek = this.GetAsync<CalendarWeek>(httpClient, postUrl).Result;
+                var calendarWeek = this.GetAsync<CalendarWeek>(httpClient, weekUrl).Result;
                 if (calendarWeek != null)
                 {
-                    string postUrl2 = $"{url}/api/calendar/getPByDate/{dateTimeText}";
-                    var calendarPeriod = this.GetAsync<CalendarPeriod>(httpClient, postUrl2).Result;
+                    string periodUrl = $"{url}/api/calendar/getPByDate/{dateTimeText}";
+                    var calendarPeriod = this.GetAsync<CalendarPeriod>(httpClient, periodUrl).Result;
                     if (calendarPeriod != null)
                     {
                         result = new JDEPeriod
@@ -203,10 +203,10 @@ namespace Brarovo.Integration.JDE
             return true;
         }
 
-        private async Task<T> GetAsync<T>(HttpClient client, string postUrl) where T : class
+        private async Task<T> GetAsync<T>(HttpClient client, string requestUrl) where T : class
         {
-            logWrapper.Log.InfoFormat("Post url: {0}", postUrl);
-            var response = await client.GetAsync(postUrl).ConfigureAwait(false);
+            logWrapper.Log.InfoFormat("Post url: {0}", requestUrl);
+            var response = await client.GetAsync(requestUrl).ConfigureAwait(false);
             string responseText = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             logWrapper.Log.InfoFormat("Content: {0}", responseText);
             // A non-success status is logged and gives null rather than an exception.

@@ -106,9 +106,9 @@ namespace Brarovo.Integration.JDE
         {
             Action saveOrUpdateAction = () =>
             {
-                foreach (var jdeRecord in records)
+                foreach (var record in records)
                 {
-                    session.SaveOrUpdate(jdeRecord);
+                    session.SaveOrUpdate(record);
                     // Checked after each save. A cancel stops the loop, and the outer transaction
                     // then rolls back.
                     if (workerState.CancellationPending)

@@ -30,11 +30,9 @@ namespace Brarovo.Integration.JDE
                     var info = new FileInfo(path);
                     if (info.Length > 0L)
                     {
-                        foreach (Match str in Regex.Matches(File.ReadAllText(info.FullName), pattern))
+                        foreach (Match match in Regex.Matches(File.ReadAllText(info.FullName), pattern))
                         {
-                            string str2 = str.ToString();
-                            str2 = str2.Trim();
-                            result.Add(str2.ToUpper());
+                            result.Add(match.ToString().Trim().ToUpper());
                         }
                     }
                 }

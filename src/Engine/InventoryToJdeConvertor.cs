@@ -63,7 +63,7 @@ namespace Brarovo.Integration.JDE.Engine
             var result = new List<SummaryInventoryData>();
             foreach (var entry in data)
             {
-                var dayShortLog = new Dictionary<string, decimal> ();
+                var typeBalances = new Dictionary<string, decimal> ();
                 foreach (var b in entry.Balance)
                 {
                     var groupName = b.Key;
@@ -75,13 +75,13 @@ namespace Brarovo.Integration.JDE.Engine
                     // mapped to any type.
                     if (typeGroup.Value != null)
                     {
-                        if (!dayShortLog.ContainsKey(typeGroup.Key))
+                        if (!typeBalances.ContainsKey(typeGroup.Key))
                         {
-                            dayShortLog[typeGroup.Key] = b.Value;
+                            typeBalances[typeGroup.Key] = b.Value;
                         }
                         else
                         {
-                            dayShortLog[typeGroup.Key] = dayShortLog[typeGroup.Key] + b.Value;
+                            typeBalances[typeGroup.Key] = typeBalances[typeGroup.Key] + b.Value;
                         }
                     }
                     else
@@ -92,7 +92,7 @@ namespace Brarovo.Integration.JDE.Engine
 
                 // Every department is added, even when none of its groups map to a type, in which
                 // case its totals are empty.
-                result.Add(new SummaryInventoryData(entry.DepartmentCode, dt, dayShortLog));
+                result.Add(new SummaryInventoryData(entry.DepartmentCode, dt, typeBalances));
             }
 
             return result;

@@ -48,11 +48,11 @@ namespace Brarovo.Integration.JDE.Engine
 
                 foreach (var d in g)
                 {
-                    foreach (var jdeRecord in d.Records)
+                    foreach (var salesRecord in d.Records)
                     {
                         // Line numbers keep rising across all outlets on the same date and reset
                         // only when the date changes.
-                        lineNum = AddRecord(GetLineNum(lineNum), g.Key, jdeRecord.Account, jdeRecord.Type, jdeRecord.Value, lastRecords, amendmentValue, ref result, true);
+                        lineNum = AddRecord(GetLineNum(lineNum), g.Key, salesRecord.Account, salesRecord.Type, salesRecord.Value, lastRecords, amendmentValue, ref result, true);
                     }
 
                     logWrapper.Log.InfoFormat("{2} JDE records was created by date {0} and department {1}", g.Key, d.DepartmentCode, d.Records.Count);
