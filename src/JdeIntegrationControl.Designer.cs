@@ -20,7 +20,7 @@ namespace Brarovo.Integration.JDE
             base.Dispose(disposing);
         }
 
-        #region Код, автоматически созданный konstruktor компонентов
+        #region Код, автоматически созданный конструктором компонентов
 
         /// <summary> 
         /// Метод, необходимый для поддержки конструктора — не изменяйте 

@@ -89,12 +89,12 @@ namespace Brarovo.Integration.JDE.Engine
             var allDocuments = exporter.GetDocuments(true, workerState);
 
             var docsData = new Dictionary<ExternalDocumentType, Csv1CData>();
-            foreach (var docGroup in allDocuments.Convert((d => d.Export)))
+            foreach (var docGroup in allDocuments.Convert(d => d.Export))
             {
                 // Each document type needs an entry in DocTypeToConverter, otherwise the lookup
                 // throws. The converter instance is shared and is updated in place.
                 var converter = Csv1CDictionary.DocTypeToConverter[docGroup.Key];
-                converter.Update((docGroup.Value));
+                converter.Update(docGroup.Value);
                 docsData.Add(docGroup.Key, converter.Csv1CData);
             }
 

@@ -187,7 +187,7 @@ namespace Brarovo.Integration.JDE.Engine
 
             var dishSums = items
                 .Where(i => i.Type == ExternalOrderItemType.SALE_ITEM)
-                .GroupBy(i => (i.OrderNumber))
+                .GroupBy(i => i.OrderNumber)
                 .ToDictionary(gr => gr.Key, gr => gr.Sum(r => r.DishSumAfterDiscount ?? 0));
 
             var fullOrders = new List<int>();

@@ -257,7 +257,7 @@ namespace Brarovo.Integration.JDE.Settings
             InvAccountToGroups.Clear();
             foreach (XmlNode n in settings.ChildNodes)
             {
-                if ((n.Attributes == null) || (n.Name != ChildJISettings))
+                if (n.Attributes == null || n.Name != ChildJISettings)
                     continue;
                 foreach (XmlAttribute a in n.Attributes)
                 {

@@ -31,7 +31,7 @@ namespace Brarovo.Integration.JDE.Settings
 
         public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
         {
-            return sourceType == typeof (string) || (base.CanConvertFrom(context, sourceType));
+            return sourceType == typeof (string) || base.CanConvertFrom(context, sourceType);
         }
 
         public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
@@ -39,7 +39,7 @@ namespace Brarovo.Integration.JDE.Settings
             // Free text is returned as typed, even when it is not in the list.
             if (value is string)
                 return value;
-            return (base.ConvertFrom(context, culture, value));
+            return base.ConvertFrom(context, culture, value);
         }
     }
 }
